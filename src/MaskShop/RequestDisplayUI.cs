@@ -114,6 +114,10 @@ namespace MaskShop
 
         private void Update()
         {
+            if (isTyping && (Input.GetKeyDown(skipKey) || (skipOnClick && Input.GetMouseButtonDown(0))))
+            {
+                SkipTypewriter();
+            }
         }
 
         private void OnMaskRequested(MaskRequest request)

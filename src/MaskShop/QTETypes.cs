@@ -1,0 +1,6 @@
+namespace MaskShop
+{
+    public enum QTEType { TimingBar, ReactionTime }
+
+    public enum QTEResult { Perfect, Good, Bad }
+}
