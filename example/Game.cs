@@ -102,6 +102,7 @@ public class Game
                 "decorations", decorations, "decorationListText", Text("DecorationList", gameUi)));
 
         Engine.EndLoad();
+        // The first frame runs Start, so the first screen is the studio splash.
         Engine.Frame();
     }
 

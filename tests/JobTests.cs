@@ -217,4 +217,3 @@ public class JobTests : System.IDisposable
         Assert.Same(items[1], pool.retrieve());
     }
 }
-
