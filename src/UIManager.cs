@@ -284,8 +284,7 @@ public class UIManager : MonoBehaviour
 
             if (menuDirector != null)
             {
-                // Assumes both other directors are assigned whenever menuDirector is.
-                mainScreenDirector.Stop(); introDirector.Stop();
+                if (mainScreenDirector != null) mainScreenDirector.Stop(); if (introDirector != null) introDirector.Stop();
                 menuDirector.Play();
             }
             
@@ -320,8 +319,8 @@ public class UIManager : MonoBehaviour
             if (introDirector != null)
             {
                 // Un solo Play()
-                menuDirector.Stop(); 
-                mainScreenDirector.Stop();
+                if (menuDirector != null) menuDirector.Stop(); 
+                if (mainScreenDirector != null) mainScreenDirector.Stop();
                 introDirector.Play();
             }
             else

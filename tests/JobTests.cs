@@ -66,6 +66,12 @@ public class JobTests : System.IDisposable
         Assert.Contains("[HUD]", game.Screen());
         Assert.DoesNotContain("[MainMenu]", game.Screen());
         Assert.Contains("camera: GameCamera", game.Screen());
+
+        // A scene without the title timeline still reaches gameplay.
+        game = NewGame();
+        Engine.Set(game.UI, "mainScreenDirector", null);
+        game.Do("wait 8", "press south", "wait 2", "start", "wait 4");
+        Assert.True(GameManager.Instance.gameStarted);
     }
 
     [Fact]
@@ -104,6 +110,15 @@ public class JobTests : System.IDisposable
         Assert.True(ogre != null);
         game.Do("wait 1");
         Assert.True(ogre == null);
+
+        // A listener may hand the mask over while the request is being raised.
+        var next = game.Spawner.GetCurrentOgre().GetComponent<OgreBehavior>();
+        System.Action<MaskRequest> deliverAtOnce = _ => next.CompleteRequest();
+        OgreEvents.OnMaskRequested += deliverAtOnce;
+        game.Do("wait 2");
+        OgreEvents.OnMaskRequested -= deliverAtOnce;
+        Assert.True(next.HasGeneratedRequest());
+        Assert.NotEqual(next.gameObject, game.Spawner.GetCurrentOgre());
     }
 
     [Fact]
@@ -141,6 +156,10 @@ public class JobTests : System.IDisposable
         game.Do("menu Test Typewriter", "wait 0.3", "press click");
         Assert.StartsWith("Necesito una máscara que exprese furia", Find<TextMeshProUGUI>("RequestText").text);
         Assert.EndsWith("tenga cuernos.", Find<TextMeshProUGUI>("RequestText").text);
+
+        // A message shown while the last request's panel still fades out stays.
+        game.Do("wait 2", "deliver", "menu Test Typewriter", "wait 0.5");
+        Assert.Contains("[RequestPanel]", game.Screen());
     }
 
     [Fact]
@@ -162,6 +181,13 @@ public class JobTests : System.IDisposable
         game.Do("wait 0.1");
         Assert.Equal(QTEResult.Perfect, completed);
         Assert.DoesNotContain("timing bar", game.Screen());
+
+        // A listener may chain the next QTE from the completion.
+        System.Action<QTEResult> chain = _ => game.QTE.StartQTE(QTEType.ReactionTime);
+        QTESystem.OnQTECompleted += chain;
+        game.Do("qte timing", "press space", "wait 1.5");
+        QTESystem.OnQTECompleted -= chain;
+        Assert.Contains("Instruction: Prepare!", game.Screen());
     }
 
     [Fact]
@@ -215,5 +241,6 @@ public class JobTests : System.IDisposable
         pool.giveup(items[1]);
         Assert.False(items[1].activeSelf);
         Assert.Same(items[1], pool.retrieve());
+        Assert.Same(items[2], pool.retrieve());
     }
 }

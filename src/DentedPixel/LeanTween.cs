@@ -62,8 +62,13 @@ namespace DentedPixel
 		public void giveup(GameObject go){
 			// Deactivating the object makes it available again to the scan in retrieve.
 			go.SetActive(false);
+			// It leaves the queue of active items, the rest keeping their order; retrieve queues it anew.
 			if(this.oldestItems!=null)
-				this.oldestItems.Enqueue(go);
+				for(int i = this.oldestItems.Count; i > 0; i--){
+					GameObject item = this.oldestItems.Dequeue();
+					if(item != go)
+						this.oldestItems.Enqueue(item);
+				}
 		}
 		
 	}

@@ -152,6 +152,7 @@ namespace MaskShop
             // The request object is kept so OnRequestCompleted can match completions by reference.
             currentRequest = requestGenerator.GenerateRequest();
             hasGeneratedRequest = true;
+            isWaitingForCompletion = true;
 
             // Listeners learn of the request only after currentRequest is stored, so a completion
             // raised from a handler still matches.
@@ -170,7 +171,8 @@ namespace MaskShop
         /// </summary>
         IEnumerator WaitForRequestCompletion()
         {
-            isWaitingForCompletion = true;
+            // GenerateRequest began the wait; without a request the ogre waits indefinitely.
+            if (!hasGeneratedRequest) isWaitingForCompletion = true;
 
             if (showDebugInfo)
                 Debug.Log("OgreBehavior: Ogre is waiting for mask completion...");

@@ -281,11 +281,11 @@ namespace MaskShop
         IEnumerator EndQTE()
         {
             yield return new WaitForSeconds(1.5f);
-            // The result is announced before isQTEActive clears, so a listener starting a new QTE
-            // from this event is ignored.
-            OnQTECompleted?.Invoke(currentResult);
+            // The QTE ends before the result is announced, so a listener can start the next QTE
+            // from this event.
             isQTEActive = false;
             HideQTEUI();
+            OnQTECompleted?.Invoke(currentResult);
         }
         
         private void HideQTEUI()

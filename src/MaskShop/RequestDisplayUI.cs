@@ -182,6 +182,9 @@ namespace MaskShop
             if (continueIndicator != null)
             {
                 continueIndicator.SetActive(false);
+                // The last message's pulse ends here and restarts when this one is typed.
+                LeanTween.cancel(continueIndicator);
+                continueIndicator.transform.localScale = Vector3.one;
             }
 
             // Clear text
@@ -296,6 +299,10 @@ namespace MaskShop
 
             if (usePanelAnimation && panelCanvasGroup != null)
             {
+                // A hide still fading out is cancelled, or its completion would deactivate the
+                // panel shown here.
+                LeanTween.cancel(requestPanel);
+
                 // Fade in
                 panelCanvasGroup.alpha = 0f;
                 // Alpha is forced to 0 first, so the fade starts from invisible even when the
