@@ -20,7 +20,7 @@ namespace DentedPixel
 			if(retrieveOldestItems)
 				oldestItems = new Queue<GameObject>();
 			for(int i = 0; i < this.array.Length; i++){
-				GameObject temp = GameObject.Instantiate(prefab, parent) as GameObject;
+				GameObject temp = GameObject.Instantiate(prefab, parent);
 				temp.SetActive(false);
 				array[i] = temp;
 			}

@@ -45,8 +45,7 @@ namespace MaskShop
             {
                 // Fallback lookup by scene object name; if nothing is found shopPosition stays
                 // null and MoveToShop logs an error and skips movement.
-                var pos = GameObject.Find("ShopPosition");
-                shopPosition = pos?.transform;
+                shopPosition = GameObject.Find("ShopPosition")?.transform;
             }
 
             // The routine continues even when movement fails, so a request is still generated

@@ -366,8 +366,7 @@ namespace MaskShop
                                       "Borgak", "Kragok", "Durgol", "Shagrok", "Zogmar" };
                 // The integer Random.Range excludes its upper bound, so every index from 0 to 9
                 // can be picked.
-                string randomName = ogreNames[Random.Range(0, ogreNames.Length)];
-                ogreNameText.text = randomName;
+                ogreNameText.text = ogreNames[Random.Range(0, ogreNames.Length)];
             }
         }
 
